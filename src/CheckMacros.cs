@@ -63,7 +63,7 @@ namespace pellenix.publisher.plugins
                 {
                     // Creates any missing folders first, since File.CreateText fails when the
                     // directory does not exist.
-                    Directory.CreateDirectory(Path.GetDirectoryName(filepath));
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filepath)));
                     // Create a file to write to.
                     stream = File.CreateText(filepath);
                 }

@@ -37,6 +37,7 @@ namespace tests
         {
             var folder = TempFolder();
             var logPath = Path.Combine(folder, "logs", "prescript.log");
+            var bareName = Path.GetFileName(folder) + ".log";
             var job = Job(
                 new XElement(m_pc + "extern", new XElement(m_pc + "options")),
                 Extern("other.Action", ("jobname", "Other"), ("logfilepath", Path.Combine(folder, "other.log"))),
@@ -49,9 +50,15 @@ namespace tests
                 Assert.Equal(new[] { Separator, ";%JOB_NAME%=Nightly", Separator, ";%JOB_NAME%=Nightly" }, File.ReadAllLines(logPath));
                 var result = new PublishingResult();
                 Assert.True(action.ExecutePostPublishing(job, ref result));
+
+                // A bare file name is made in the current folder.
+                Assert.True(action.ExecutePrePublishing(Job(
+                    Extern("pellenix.publisher.plugins.CheckMacros", ("jobname", "Nightly"), ("logfilepath", bareName)))));
+                Assert.Equal(new[] { Separator, ";%JOB_NAME%=Nightly" }, File.ReadAllLines(bareName));
             }
             finally
             {
+                File.Delete(bareName);
                 if (Directory.Exists(folder)) Directory.Delete(folder, true);
             }
         }
