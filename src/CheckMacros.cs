@@ -233,7 +233,7 @@ namespace pellenix.publisher.plugins
                 var uiClass = xelExtern.Safe(x => x.Element(m_pc + "assembly")).Safe(x => x.Attribute("class"));
                 // Matches the full class name exactly and case-sensitively; only the first
                 // matching extern is used.
-                if (uiClass != null && uiClass.Value.ToString().Equals("pellenix.publisher.plugins.CheckMacros"))
+                if (uiClass != null && uiClass.Value.Equals("pellenix.publisher.plugins.CheckMacros"))
                 {
                     //Extract the options, this gives us the <options> element, which contains multiple <option> elements.
                     xelExtender = xelExtern.Safe(x => x.Element(m_pc + "options"));
